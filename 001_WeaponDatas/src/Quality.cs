@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using FUG;
 using TelneDor;
 using TelneDor.Services;
 using UnityEngine;
@@ -195,7 +194,7 @@ public class Quality : MonoBehaviour
         get { return _disableKillCamEffects; }
         set
         {
-            _disableKillCamEffects = true;
+            _disableKillCamEffects = value;
         }
     }
 
@@ -204,7 +203,7 @@ public class Quality : MonoBehaviour
         get { return _singleBlobShadowUpdate; }
         set
         {
-            _singleBlobShadowUpdate = true;
+            _singleBlobShadowUpdate = value;
         }
     }
 
@@ -257,7 +256,7 @@ public class Quality : MonoBehaviour
         }
     }
 
-    public void OnDestory()
+    public void OnDestroy()
     {
         RemoteConfig.Changed -= RemoteConfigOnChanged;
     }

@@ -5,9 +5,11 @@ using System.Collections.Generic;
 using Store;
 using UnityEngine;
 using TelneDor.Core;
+using TelneDor.App.Localization;
 using TelneDor.Util;
 using LongItemData;
 using UnityEngine.Purchasing;
+using Object = System.Object;
 
 namespace WeaponDatas
 {

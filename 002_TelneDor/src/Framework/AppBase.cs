@@ -586,7 +586,7 @@ namespace Framework
 			while (_additiveScenesLoading > 0)
 				yield return null;
 			
-			_screenOverlay.FadeFromBlack();
+			_screenOverlay.FadeFromBlack(0.0f);
 		}		
 	}
 }

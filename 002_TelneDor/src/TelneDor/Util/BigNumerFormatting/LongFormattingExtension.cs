@@ -15,7 +15,7 @@ namespace TelneDor.Util.BigNumerFormatting
             return _formatter.Format(value);
         }
 
-        public static long CeilingToSix(double value)
+        public static long CeilingToSix(this double value)
         {
             double result, multiplier;
             GetFourToSixDigitsNumber(value, out result, out multiplier);

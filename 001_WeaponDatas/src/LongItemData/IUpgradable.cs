@@ -1,0 +1,7 @@
+namespace LongItemData
+{
+	public interface IUpgradable
+	{
+		IUpgrades Upgrades { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace TelneDor.Core
+{
+    public interface INamed
+    {
+        string Name { get; }
+    }
+}

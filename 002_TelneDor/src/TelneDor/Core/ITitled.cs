@@ -1,0 +1,7 @@
+namespace TelneDor.Core
+{
+    public interface ITitled
+    {
+        string Title { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TelneDor.Menu
+{
+    public interface IRatingPopup
+    {
+    }
+}
