@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace TelneDor.Core
@@ -31,7 +32,8 @@ namespace TelneDor.Core
                     byte[] iv = new byte[aes.BlockSize / 8];
                     Array.Copy(data, iv, iv.Length);
                     byte[] plain = aes.CreateDecryptor(key, iv).TransformFinalBlock(data, iv.Length, data.Length - iv.Length);
-                    JObject json = JObject.Parse(Encoding.UTF8.GetString(plain));
+                    // Strings stay strings, even those that look like dates.
+                    JObject json = JsonConvert.DeserializeObject<JObject>(Encoding.UTF8.GetString(plain), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                     return new SaveDocument { Version = (int)json["Version"], Root = (SaveObject)SaveValue.FromJson(json["Root"]) };
                 }
             }
