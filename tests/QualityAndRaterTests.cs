@@ -133,6 +133,12 @@ public class QualityAndRaterTests
         Assert.False(popup.gameObject.activeSelf);
         Assert.Equal("market://details?id=com.example.sniper", Application.LastOpenedURL);
         Assert.Empty(EngineLoop.Errors);
+
+        // The engine writes PlayerPrefs on quit, so the rating is remembered after a restart.
+        Application.Quit();
+        EngineLoop.Reset();
+        Program.LayOutScene();
+        Assert.True(AppRater.HasRated);
     }
 
     // Below the star threshold (remote or default) the player is sent to the feedback mail; either

@@ -81,6 +81,8 @@ namespace UnityEngine
             {
                 EngineLoop.Send(behaviour, "OnApplicationQuit");
             }
+            // As the engine does on quit.
+            PlayerPrefs.Save();
         }
 
         // No browser or mail client here: the URL is printed.

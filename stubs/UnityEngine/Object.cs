@@ -227,12 +227,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            T instance = (T)Activator.CreateInstance(typeof(T), true);
-            EngineLoop.Send(instance, "OnEnable");
-            return instance;
-        }
     }
 
     public class Transform : Component
