@@ -102,6 +102,13 @@ public class QualityAndRaterTests
         Assert.True(quality.DisableKillCamEffects);
         Assert.Equal(100, mirror.maximumLOD);
 
+        // A level's shader LOD entry with no shader caps every shader; the first level's first
+        // entry caps the mirror.
+        JsonUtility.FromJsonOverwrite("{\"_levels\": [{\"_shaderLods\": [{\"_lod\": 200}]}]}", quality);
+        QualitySettings.SetQualityLevel(0);
+        World.Frames(1);
+        Assert.Equal(new[] { 200, 200 }, new[] { Shader.globalMaximumLOD, mirror.maximumLOD });
+
         quality = LayOut(() => SystemInfo.deviceModel = "samsung GT-I9500");
         Assert.True(quality.DisableRenderEffects);
         Assert.False(quality.DisableKillCamEffects);

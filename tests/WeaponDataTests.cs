@@ -118,6 +118,11 @@ public class WeaponDataTests
         Assert.Equal("Barrel", ardel.GetBestPartUpgrade(new Params { Range = 350, ReloadTime = float.MaxValue }).PartName);
         ardel.Upgrades["Silencer"] = 2;
         Assert.Equal("Scope", ardel.GetBestPartUpgrade(null).PartName);
+
+        // An upgrade's data may scale a param as well as add to it.
+        UpgradablePart.Upgrade.ScaleBias scaled = new UpgradablePart.Upgrade.ScaleBias();
+        UnityEngine.JsonUtility.FromJsonOverwrite("{\"_scale\": 0.5, \"_bias\": -1}", scaled);
+        Assert.Equal(14f, scaled.Compute(10f));
     }
 
     [Fact]

@@ -604,6 +604,7 @@ public class Quality : MonoBehaviour
         public int MaxWallFx { get {return _maxWallFX; } }
         public int MaxKillHits { get { return _maxKillHits; } }
 
+        [Serializable]
         public class ShaderLod
         {
             [SerializeField] private Shader _shader;

@@ -21,6 +21,7 @@ namespace UnityEngine
         }
 
         // Public fields and non-public [SerializeField] ones, of the type and its base types; no properties.
+        // As in Unity, a field of a plain class, or an array or list of one, is filled only when the class is [Serializable].
         private sealed class SerializedFieldsResolver : DefaultContractResolver
         {
             protected override JsonContract CreateContract(Type objectType)
@@ -39,7 +40,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsInitOnly && !field.IsNotSerialized)
+                        if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsInitOnly && !field.IsNotSerialized && Serialized(field.FieldType))
                         {
                             JsonProperty property = CreateProperty(field, memberSerialization);
                             property.Readable = property.Writable = true;
@@ -48,6 +49,12 @@ namespace UnityEngine
                     }
                 }
                 return properties;
+            }
+
+            private static bool Serialized(Type type)
+            {
+                Type item = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : type;
+                return !item.IsClass || item == typeof(string) || typeof(Object).IsAssignableFrom(item) || item.IsDefined(typeof(SerializableAttribute), false);
             }
         }
     }

@@ -588,10 +588,7 @@ namespace WeaponDatas
 			[Serializable]
 			public class ScaleBias : ICloneable
 			{
-				/// <summary>
-				/// Without [SerializeField] Unity leaves this private field out of saved data. It
-				/// changes only through SetScale or Clone.
-				/// </summary>
+				[SerializeField]
 				private Single _scale;
 
 				[SerializeField]

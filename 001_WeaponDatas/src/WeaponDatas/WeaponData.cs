@@ -500,15 +500,15 @@ namespace WeaponDatas
 			set
 			{
 				// Anything other than UpgradesLevels becomes null here. The getter then rebuilds
-				// the levels at their full counts.
+				// the levels, all at 0.
 				_upgradeLevels = value as UpgradesLevels;
 			}
 		}
 
 		private UpgradesLevels CreateUpgradeLevels()
 		{
-			// Every part starts at its full upgrade count, not zero. Two parts with the same
-			// PartName make Dictionary.Add throw ArgumentException.
+			// Each part's upgrade count is its cap; every part starts at level 0. Two parts with
+			// the same PartName make Dictionary.Add throw ArgumentException.
 			Dictionary<string, int> levels = new Dictionary<string, int>();
 			foreach (UpgradablePart part in PartsUpgradesABSelector)
 				levels.Add(part.PartName, part.Upgrades.Count);
@@ -590,7 +590,7 @@ namespace WeaponDatas
 		{
 			get
 			{
-				return  _upgradeLevels.Total;
+				return  ((UpgradesLevels)Upgrades).Total;
 			}
 		}
 
