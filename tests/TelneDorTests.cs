@@ -39,6 +39,16 @@ public class TelneDorTests
         Assert.True(overlay.IsFading());
         World.Frames(10);
         Assert.False(overlay.IsFading());
+
+        // A fade started while another runs is not cut short when the older one would have ended.
+        overlay.FadeFromBlack(0);
+        World.Frames(5);
+        overlay.FadeToBlack(0);
+        World.Frames(12);
+        Assert.True(overlay.IsFading());
+        Assert.InRange(animation["_fadeToBlackClip"].time, 0.3f, 0.5f);
+        World.Frames(10);
+        Assert.False(overlay.IsFading());
         Assert.Empty(EngineLoop.Errors);
     }
 

@@ -3,7 +3,7 @@
  * Animation component. The clip's time is driven by hand from real time, so the fade runs at
  * normal speed even when Time.timeScale is zero. FadeToBlack switches the input blocker on before
  * the fade starts, while FadeFromBlack switches it off at once. Both raise the fading flag, and
- * PlayMonitor lowers it when the clip reaches its end.
+ * PlayMonitor lowers it when the clip reaches its end. A newer fade takes over from one still running.
  */
 using UnityEngine;
 using System.Collections;
@@ -31,6 +31,7 @@ namespace Framework
 		public GameObject _inputBlocker;
 
 		private bool _isFading;
+		private int _fades;
 
 		public Color Color
 		{
@@ -86,12 +87,16 @@ namespace Framework
 
 		private IEnumerator PlayMonitor(string name, float delay)
 		{
+			int fade = ++_fades;
 			if (delay > 0)
 			{
 				// WaitForSeconds uses scaled time, so the delay stretches with Time.timeScale and
 				// does not end while it is zero, unlike the fade itself.
 				yield return new WaitForSeconds(delay);
 			}
+			// A newer fade has started: it alone plays, stops the clip and lowers the flag.
+			if (fade != _fades)
+				yield break;
 
 			// Play animation
 			GetComponent<Animation>().Play(name);
@@ -101,7 +106,7 @@ namespace Framework
 			state.speed = 0;
 			float startTime = Time.realtimeSinceStartup;
 
-			while (true)
+			while (fade == _fades)
 			{
 				if (state.time >= state.length)
 				{

@@ -107,7 +107,7 @@ namespace TelneDor.Util
             // triangles; 3 points make 6 vertices and 12 indices. At least two points are needed
             // because the last point looks back at the one before it.
             int[] triangles = new int[3 * (2 * points.Length - 2)];
-            float unit = 1.0f / points.Length;
+            float unit = 1.0f / (points.Length - 1);
             for (int i = 0; i < points.Length; i++)
             {
                 if (i == points.Length - 1)
@@ -127,8 +127,8 @@ namespace TelneDor.Util
                     tangents[2 * i + 1] = tangents[2 * i];
                 }
 
-                // u is i/n, so with 4 points it runs 0, 0.25, 0.5 and 0.75 and never reaches 1; v
-                // is 0 on one edge and 1 on the other.
+                // u is i/(n-1), so with 4 points it runs 0, 1/3, 2/3 and 1; v is 0 on one edge and
+                // 1 on the other.
                 uvs[2 * i] = new Vector2(i * unit, 0);
                 uvs[2 * i + 1] = new Vector2(i * unit, 1);
 

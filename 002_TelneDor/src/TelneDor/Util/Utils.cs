@@ -310,6 +310,7 @@ namespace TelneDor.Util
             // ASCII encoding replaces each non-ASCII character with '?' before hashing.
             Byte[] array = Encoding.ASCII.GetBytes(data);
             Byte[] hash = provider.ComputeHash(array);
+            provider.Dispose();
 
             StringBuilder sb = new StringBuilder();
             for(int i = 0; i < hash.Length; i++)
