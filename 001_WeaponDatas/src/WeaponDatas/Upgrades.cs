@@ -56,7 +56,7 @@ namespace WeaponDatas
 				// The current level is the index of the next upgrade. With 3 upgrades, level 2
 				// gives _upgrades[2], and level 3 or more gives null, so every price getter below
 				// reports nothing to buy.
-				return (((Int32)this._weaponData.Upgrades[this._name]) >= this._upgrades.Count) ? (UpgradablePart.Upgrade)null : this._upgrades[(Int32)this._weaponData.Upgrades[this._name]];
+				return (this._weaponData.Upgrades[this._name] >= this._upgrades.Count) ? null : this._upgrades[this._weaponData.Upgrades[this._name]];
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace WeaponDatas
 			{
 				// The second format argument is the stored level plus two, so level 0 formats as
 				// 2.
-				return string.Format(Localization.Get(this._title, true), this._weaponData.Title, (Int32)this._weaponData.Upgrades[this._name] + 2);
+				return string.Format(Localization.Get(this._title, true), this._weaponData.Title, this._weaponData.Upgrades[this._name] + 2);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace WeaponDatas
 		{
 			get
 			{
-				return (this.NextUpgrade == null) ? (ProductCatalogItem)null : this.NextUpgrade.IapId;
+				return (this.NextUpgrade == null) ? null : this.NextUpgrade.IapId;
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace WeaponDatas
 		{
 			get
 			{
-				return (this.NextUpgrade == null) ? ((Nullable<Int64>)null) : this.NextUpgrade.SoftCurrencyCost;
+				return (this.NextUpgrade == null) ? null : this.NextUpgrade.SoftCurrencyCost;
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace WeaponDatas
 		{
 			get
 			{
-				return (this.NextUpgrade == null) ? ((Nullable<Int32>)null) : this.NextUpgrade.HardCurrencyCost;
+				return (this.NextUpgrade == null) ? null : this.NextUpgrade.HardCurrencyCost;
 			}
 		}
 
@@ -184,7 +184,7 @@ namespace WeaponDatas
 		{
 			get
 			{
-				return (this.NextUpgrade == null) ? ((Nullable<Int32>)null) : this.NextUpgrade.SkipDeliveryCost;
+				return (this.NextUpgrade == null) ? null : this.NextUpgrade.SkipDeliveryCost;
 			}
 		}
 
@@ -207,7 +207,7 @@ namespace WeaponDatas
 			this._weaponData = weaponData;
 			// Each call adds a handler, so pair every OnEnable with OnDisable to avoid duplicate
 			// BuyApplyChanged calls.
-			this._weaponData.Upgrades.Changed += new Action<string, Int32, Int32>(this.OnUpgradesChanged);
+			this._weaponData.Upgrades.Changed += this.OnUpgradesChanged;
 			foreach (UpgradablePart.Upgrade upgrade in this._upgrades)
 			{
 				upgrade.OnEnable(this.PartName, weaponData);
@@ -218,7 +218,7 @@ namespace WeaponDatas
 		{
 			if (this._weaponData != null && this._weaponData.Upgrades != null)
 			{
-				this._weaponData.Upgrades.Changed -= new Action<string, Int32, Int32>(this.OnUpgradesChanged);
+				this._weaponData.Upgrades.Changed -= this.OnUpgradesChanged;
 			}
 			this._weaponData = null;
 			// Drops all listeners so a disabled part keeps no subscribers.
@@ -239,7 +239,7 @@ namespace WeaponDatas
 		{
 			// Does nothing before OnEnable. The indexer clamps to the cap, so a quantity past the
 			// cap is cut to the cap.
-			if (!(this._weaponData == null))
+			if (this._weaponData != null)
 				this._weaponData.Upgrades[this._name] += quantity;
 		}
 
@@ -325,10 +325,6 @@ namespace WeaponDatas
 			private WeaponData _weaponData;
 
 			private String _partName;
-
-			public Upgrade()
-			{
-			}
 
 			public String PrefabName
 			{
@@ -454,16 +450,7 @@ namespace WeaponDatas
 			{
 				get
 				{
-					long? result;
-					if (this._storeInfo.SoftCurrencyCost != null)
-					{
-						result = this._storeInfo.SoftCurrencyCost;
-					}
-					else
-					{
-						result = null;
-					}
-					return result;
+					return this._storeInfo.SoftCurrencyCost;
 				}
 				set
 				{
@@ -496,7 +483,7 @@ namespace WeaponDatas
 						// The multiplier is applied, the result floored at 1, then truncated. A
 						// cost of 3 with multiplier 0.5 gives 1.5, which becomes 1; a cost of 1
 						// with 0.2 also gives 1.
-						return this._storeInfo.HardCurrencyCost.HasValue ? new int?((int)Mathf.Max((float)this._storeInfo.HardCurrencyCost.Value * App.WeaponUpgradeCostMultiplier, 1f)) : null;
+						return this._storeInfo.HardCurrencyCost.HasValue ? new int?((int)Mathf.Max(this._storeInfo.HardCurrencyCost.Value * App.WeaponUpgradeCostMultiplier, 1f)) : null;
 					}
 					return null;
 				}
@@ -571,7 +558,7 @@ namespace WeaponDatas
 				{
 					// Only the prefab entry whose name matches this part is replaced. With no
 					// match, nothing changes.
-					PartPrefab partPrefab = baseParams.PartPrefabs.Find((PartPrefab p) => p.Name == partName);
+					PartPrefab partPrefab = baseParams.PartPrefabs.Find(p => p.Name == partName);
 					if (partPrefab != null)
 					{
 						partPrefab.PrefabName = this.PrefabName;
@@ -594,10 +581,6 @@ namespace WeaponDatas
 				[SerializeField]
 				private Single _bias;
 
-				public ScaleBias()
-				{
-				}
-
 				public Single Compute(Single val)
 				{
 					// Scale is an offset from 1, so scale 0 and bias 0 leave the value unchanged.
@@ -608,7 +591,7 @@ namespace WeaponDatas
 				public Int32 Compute(Int32 val)
 				{
 					// The cast truncates toward zero: 5 with scale 0.3 gives 6.5, which becomes 6.
-					return (Int32)((Single)val * (1f + this._scale) + this._bias);
+					return (Int32)(val * (1f + this._scale) + this._bias);
 				}
 
 				public void SetBias(Single bias)
@@ -692,18 +675,18 @@ namespace WeaponDatas
 			}
 			set
 			{
-				Int32 num = this._upgradeLevels[partName];
+				Int32 oldLevel = this._upgradeLevels[partName];
 				// An unknown part name throws. With cap 5, setting 7 stores 5, and a value equal
 				// to the current level returns without raising Changed.
-				Int32 num2 = Mathf.Clamp(value, 0, this._upgradeMaxLevels[partName]);
-				if (num == num2)
+				Int32 newLevel = Mathf.Clamp(value, 0, this._upgradeMaxLevels[partName]);
+				if (oldLevel == newLevel)
 				{
 					return;
 				}
-				this._upgradeLevels[partName] = num2;
+				this._upgradeLevels[partName] = newLevel;
 				if (this.Changed != null)
 				{
-					this.Changed(partName, num, num2);
+					this.Changed(partName, oldLevel, newLevel);
 				}
 			}
 		}
@@ -728,14 +711,14 @@ namespace WeaponDatas
 		{
 			get
 			{
-				return this._upgradeLevels.Values.Sum((Int32 i) => i);
+				return this._upgradeLevels.Values.Sum();
 			}
 		}
 
 		public Boolean CanUpgrade(String name, Int32 amount)
 		{
-			Int32 num;
-			return this.CanUpgrade(name, amount, out num);
+			Int32 exceeded;
+			return this.CanUpgrade(name, amount, out exceeded);
 		}
 
 		public Boolean CanUpgrade(String name, Int32 amount, out Int32 exceeded)
@@ -781,10 +764,9 @@ namespace WeaponDatas
 			SaveObject saveObject = saveValue as SaveObject;
 			if (saveObject == null)
 				return;
-			String key;
 			foreach (KeyValuePair<String, SaveValue> pair in saveObject)
 			{
-				key = pair.Key;
+				String key = pair.Key;
 				// Values are clamped to the cap, and a saved name with no cap throws. Parts absent
 				// from the save keep their level, and Changed is not raised because the dictionary
 				// is written directly.
@@ -796,7 +778,7 @@ namespace WeaponDatas
 		{
 			SaveObject saveObject = new SaveObject();
 			foreach (KeyValuePair<String, Int32> upgradeLevel in this._upgradeLevels)
-				saveObject[upgradeLevel.Key] = (SaveValue)upgradeLevel.Value;
+				saveObject[upgradeLevel.Key] = upgradeLevel.Value;
 			return saveObject;
 		}
 
