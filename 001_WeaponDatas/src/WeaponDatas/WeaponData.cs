@@ -427,7 +427,7 @@ namespace WeaponDatas
 			}
 			// The discount is applied and then rounded up. For example, 100 with Discount 0.25
 			// gives 75, and 99 with 0.5 gives 50.
-			return (long)Math.Ceiling((double)(Value.Value * (1f - Discount)));
+			return (long)Math.Ceiling(Value.Value * (1f - Discount));
 		}
 		
 
@@ -559,8 +559,7 @@ namespace WeaponDatas
       {
          get
          {
-            Params result = BaseParamsABSelector.Clone();
-            return result;
+            return BaseParamsABSelector.Clone();
          }
       }
 

@@ -103,7 +103,6 @@ namespace Framework
 		{
 			SaveDocument saveDocument = GetDocumentFromPath(SaveFilePath);
 
-			bool wanted = false;
 			// Candidates are read from the internal, external and traditional paths, and the
 			// current save path is added last. OrderByDescending is stable, so among equal levels
 			// the earlier path wins.
@@ -120,7 +119,6 @@ namespace Framework
 			// Check if it has a higher player level
 			if (GetPlayerLevel(DocRoot(newDocument)) > GetPlayerLevel(DocRoot(saveDocument)))
 			{
-				wanted = true;
 				saveDocument = newDocument;
 			}
 
